@@ -73,6 +73,11 @@ namespace FillFromFileEffect
                 return "Fill";
             }
         }
+
+        public FillFromFileEffectPlugin()
+            : base(StaticName, StaticIcon, SubmenuName, EffectFlags.Configurable)
+        {
+        }
         
         /// <summary>
         /// Links found by DetectUrls open through the host shell, and focus moves back to the OK
