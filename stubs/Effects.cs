@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using PaintDotNet.IndirectUI;
 using PaintDotNet.PropertySystem;
 
@@ -30,6 +32,21 @@ namespace PaintDotNet.Effects.Gpu
         // The host's calls.
         public PropertyCollection CreatePropertyCollection() => OnCreatePropertyCollection();
         public ControlInfo CreateConfigUI(PropertyCollection props) => OnCreateConfigUI(props);
+        public PropertyCollection CreateWindowProperties()
+        {
+            var props = new PropertyCollection([
+                new Property(ControlInfoPropertyNames.WindowTitle, Name),
+                new Property(ControlInfoPropertyNames.WindowHelpContentType, WindowHelpContentType.None),
+                new Property(ControlInfoPropertyNames.WindowHelpContent, "")]);
+            OnCustomizeConfigUIWindowProperties(props);
+            return props;
+        }
+
+        /// <summary>The Help button: calls the effect's own OnWindowHelpButtonClicked with the help content.</summary>
+        public void ShowHelp(IWin32Window? owner)
+            => GetType().GetMethod("OnWindowHelpButtonClicked", BindingFlags.Instance | BindingFlags.NonPublic)!
+                .Invoke(this, [owner, CreateWindowProperties()[ControlInfoPropertyNames.WindowHelpContent].Value]);
+
         public void SetToken(PropertyBasedEffectConfigToken token) => OnSetToken(token);
 
         public static ControlInfo CreateDefaultConfigUI(IEnumerable<Property> props) => new(props);

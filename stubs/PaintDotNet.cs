@@ -6,6 +6,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using PaintDotNet.AppModel;
 using PaintDotNet.Imaging;
 
 namespace PaintDotNet
@@ -35,7 +36,14 @@ namespace PaintDotNet
     public sealed class HostServices : IServiceProvider
     {
         public object? GetService(Type serviceType)
-            => serviceType == typeof(IFileTypesService) ? new FileTypesService() : null;
+            => serviceType == typeof(IFileTypesService) ? new FileTypesService()
+                : serviceType == typeof(IShellService) ? new ShellService() : null;
+    }
+
+    /// <summary>There is no browser here: the address that the effect asks to open is printed.</summary>
+    public sealed class ShellService : IShellService
+    {
+        public void LaunchUrl(IWin32Window? owner, string url) => Console.WriteLine("Open " + url);
     }
 
     public interface IFileTypesService
