@@ -1,16 +1,50 @@
 // The start: a short program that does Paint.NET's part for the From File effect and no more.
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.Linq;
 using System.Reflection;
 using FillFromFileEffect;
 using PaintDotNet;
+using PaintDotNet.Effects;
 using PaintDotNet.IndirectUI;
+using PaintDotNet.PropertySystem;
+using PaintDotNet.Rendering;
 
 var effect = new FillFromFileEffectPlugin();
 if (args.FirstOrDefault() == "help")
 {
     effect.ShowHelp(null);
-    return;
+    return 0;
+}
+
+// Given a picture, an output PNG, the canvas size and optionally placement x and y, zoom, tiling and
+// nearest neighbour, the settings are set as the dialog would and the canvas is drawn and saved.
+if (args.Length >= 4)
+{
+    var props = effect.CreatePropertyCollection();
+    var placement = (Vector2Double)props["Placement"].Value!;
+    props["FileName"].Value = args[0];
+    props["Placement"].Value = new Vector2Double(args.Length > 4 ? double.Parse(args[4]) : placement.X, args.Length > 5 ? double.Parse(args[5]) : placement.Y);
+    if (args.Length > 6)
+        props["Zoom"].Value = double.Parse(args[6]);
+    if (args.Length > 7)
+        props["Tiling"].Value = ((StaticListChoiceProperty)props["Tiling"]).ValueChoices.Single(choice => choice.ToString() == args[7]);
+    if (args.Length > 8)
+        props["NearestNeighbor"].Value = bool.Parse(args[8]);
+    using var canvas = new Bitmap(int.Parse(args[2]), int.Parse(args[3]));
+    try
+    {
+        effect.SetToken(new PropertyBasedEffectConfigToken(props));
+        effect.Draw(canvas);
+    }
+    catch (Exception e)
+    {
+        Console.Error.WriteLine("Error: " + e.Message);
+        return 1;
+    }
+    canvas.Save(args[1], ImageFormat.Png);
+    return 0;
 }
 
 Console.WriteLine($"Effects > {effect.SubMenuName} > {effect.Name} (icon {effect.Image!.Width}x{effect.Image.Height})");
@@ -26,8 +60,8 @@ foreach (var control in effect.CreateConfigUI(effect.CreatePropertyCollection())
 {
     var range = control.Property switch
     {
-        PaintDotNet.PropertySystem.DoubleProperty p => $", from {p.MinValue} to {p.MaxValue}",
-        PaintDotNet.PropertySystem.DoubleVectorProperty p => $", from {p.MinValue} to {p.MaxValue}",
+        DoubleProperty p => $", from {p.MinValue} to {p.MaxValue}",
+        DoubleVectorProperty p => $", from {p.MinValue} to {p.MaxValue}",
         _ => ""
     };
     Console.WriteLine($"{control.Property.Name}: {control.ControlType}, default {control.Property.DefaultValue}{range}");
@@ -43,3 +77,4 @@ foreach (var control in effect.CreateConfigUI(effect.CreatePropertyCollection())
     foreach (var choice in control.ValueDisplayNames)
         Console.WriteLine($"    {choice.Key}: {choice.Value}");
 }
+return 0;

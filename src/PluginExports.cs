@@ -364,8 +364,40 @@ namespace FillFromFileEffect
             // The file is loaded again each time a token is set, so each setting change reads the
             // file from disk.
             fileSurface = this.LoadSurfaceFromFile(fileName);
+            fileBitmapSource = fileSurface;
             
             base.OnSetToken(token);
+        }
+
+        /// <summary>
+        /// Draws the picture at Zoom times its size with its centre at Placement, where (-1,-1) is the
+        /// canvas's top-left corner and (1,1) its bottom-right; tiling repeats that copy over the canvas.
+        /// </summary>
+        protected override void OnDraw(DeviceContext dc)
+        {
+            if (fileBitmapSource == null)
+            {
+                return;
+            }
+
+            float width = fileBitmapSource.Size.Width * zoom;
+            float height = fileBitmapSource.Size.Height * zoom;
+            var destination = new RectangleF(
+                (float)((placement.X + 1) / 2 * dc.Size.Width) - width / 2,
+                (float)((placement.Y + 1) / 2 * dc.Size.Height) - height / 2,
+                width, height);
+            var interpolationMode = nearestNeighbor ? BitmapInterpolationMode.NearestNeighbor : BitmapInterpolationMode.Linear;
+
+            if (tilingOption == (byte)tilingOptions.None)
+            {
+                dc.DrawImage(fileBitmapSource, destination, interpolationMode);
+                return;
+            }
+
+            bool mirrorX = tilingOption == (byte)tilingOptions.HorizontalMirror || tilingOption == (byte)tilingOptions.BothMirror;
+            bool mirrorY = tilingOption == (byte)tilingOptions.VirticalMirror || tilingOption == (byte)tilingOptions.BothMirror;
+            dc.FillRectangle(new Rectangle(Point.Empty, dc.Size), new ImageBrush(fileBitmapSource, destination,
+                mirrorX ? ExtendMode.Mirror : ExtendMode.Wrap, mirrorY ? ExtendMode.Mirror : ExtendMode.Wrap, interpolationMode));
         }
 
         /// <summary>

@@ -48,6 +48,7 @@ namespace PaintDotNet.Effects.Gpu
                 .Invoke(this, [owner, CreateWindowProperties()[ControlInfoPropertyNames.WindowHelpContent].Value]);
 
         public void SetToken(PropertyBasedEffectConfigToken token) => OnSetToken(token);
+        public void Draw(Bitmap canvas) => OnDraw(new DeviceContext(canvas));
 
         public static ControlInfo CreateDefaultConfigUI(IEnumerable<Property> props) => new(props);
 
@@ -55,5 +56,6 @@ namespace PaintDotNet.Effects.Gpu
         protected virtual ControlInfo OnCreateConfigUI(PropertyCollection props) => CreateDefaultConfigUI(props);
         protected virtual void OnCustomizeConfigUIWindowProperties(PropertyCollection props) { }
         protected virtual void OnSetToken(PropertyBasedEffectConfigToken token) { }
+        protected abstract void OnDraw(DeviceContext dc);
     }
 }
