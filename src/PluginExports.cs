@@ -52,6 +52,9 @@ namespace FillFromFileEffect
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         private static extern int LoadString(nint hInstance, uint uID, StringBuilder lpBuffer, int nBufferMax);
 
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(nint hIcon);
+
         private RichTextBox? rtb_HelpBox;
         private Button? btn_HelpBoxOKButton;
 
@@ -173,6 +176,7 @@ namespace FillFromFileEffect
             
             rtfText = DecompressString(rtfText);
             
+            nint iconHandle = 0;
             using (Form mform = new Form())
             {
                 mform.SuspendLayout();
@@ -189,11 +193,13 @@ namespace FillFromFileEffect
                 mform.MinimizeBox = false;
                 mform.StartPosition = FormStartPosition.CenterParent;
         
-                // StaticIcon builds a new Bitmap on every read, so this check and the following
-                // cast each work on a separate instance.
-                if (StaticIcon != null)
+                // StaticIcon builds a new Bitmap on every read, so it is read once; the bitmap is
+                // released with the form, and the icon handle made from it after the form.
+                using Image iconImage = StaticIcon;
+                if (iconImage != null)
                     {
-                        mform.Icon = Icon.FromHandle(((Bitmap)StaticIcon).GetHicon());
+                        iconHandle = ((Bitmap)iconImage).GetHicon();
+                        mform.Icon = Icon.FromHandle(iconHandle);
                     }
                 else
                     {
@@ -238,6 +244,7 @@ namespace FillFromFileEffect
                 mform.ResumeLayout();
                 mform.ShowDialog();
             }
+            DestroyIcon(iconHandle);
         }
         
         public enum PropertyNames
@@ -363,8 +370,10 @@ namespace FillFromFileEffect
    
             // The file is loaded again each time a token is set, so each setting change reads the
             // file from disk.
+            Surface? previousSurface = fileSurface;
             fileSurface = this.LoadSurfaceFromFile(fileName);
             fileBitmapSource = fileSurface;
+            previousSurface?.Dispose();
             
             base.OnSetToken(token);
         }

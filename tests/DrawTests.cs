@@ -3,7 +3,9 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using FillFromFileEffect;
+using PaintDotNet;
 using PaintDotNet.Effects;
 using PaintDotNet.Rendering;
 using Xunit;
@@ -25,9 +27,9 @@ public class DrawTests
     }
 
     private static string Draw(string file, int width, int height, double x = 0, double y = 0, double zoom = 1,
-        string tiling = "None", bool nearest = true)
+        string tiling = "None", bool nearest = true, FillFromFileEffectPlugin? effect = null)
     {
-        var effect = new FillFromFileEffectPlugin();
+        effect ??= new FillFromFileEffectPlugin();
         var props = effect.CreatePropertyCollection();
         props["FileName"].Value = file;
         props["Placement"].Value = new Vector2Double(x, y);
@@ -45,9 +47,13 @@ public class DrawTests
     public void PlacementAndZoomPutOneCopy()
     {
         var picture = Picture();
-        Assert.Equal("....../..RG../..BY../......", Draw(picture, 6, 4));
-        Assert.Equal("YY..../YY..../....../......", Draw(picture, 6, 4, -1, -1, 2));
-        Assert.Equal("....../....../....../.....R", Draw(picture, 6, 4, 1, 1));
+        var effect = new FillFromFileEffectPlugin();
+        Assert.Equal("....../..RG../..BY../......", Draw(picture, 6, 4, effect: effect));
+        var firstSurface = (Surface)typeof(FillFromFileEffectPlugin).GetField("fileSurface", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(effect)!;
+        // Each new setting loads the picture again, and the copy it replaces is released.
+        Assert.Equal("YY..../YY..../....../......", Draw(picture, 6, 4, -1, -1, 2, effect: effect));
+        Assert.Throws<ArgumentException>(() => firstSurface.Bitmap.Width);
+        Assert.Equal("....../....../....../.....R", Draw(picture, 6, 4, 1, 1, effect: effect));
     }
 
     [Theory]
