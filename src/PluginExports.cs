@@ -430,10 +430,8 @@ namespace FillFromFileEffect
                 throw new NotSupportedException(fileExt + " is not supported.");
             }
 
-            FileType foundFileType = loadFileType;
-
             using var stream = File.OpenRead(filePath);
-            using Document doc = foundFileType.Load(stream);
+            using Document doc = loadFileType.Load(stream);
             // Flattening merges all layers into one, so index 0 holds the whole image.
             return ((BitmapLayer)doc.Flatten().Layers[0]).Surface;
         }
