@@ -164,11 +164,11 @@ namespace FillFromFileEffect
             Assembly thisExe;
             thisExe = Assembly.GetExecutingAssembly();
 
-            string rtfText = helpContent;
+            string rtfText;
 
             // A missing resource yields null from GetManifestResourceStream, and the StreamReader
             // constructor then throws.
-            using (var resourceStream = thisExe.GetManifestResourceStream(rtfText)!)
+            using (var resourceStream = thisExe.GetManifestResourceStream(helpContent)!)
             using (var reader = new StreamReader(resourceStream))
                 {
                     rtfText = reader.ReadToEnd();
